@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class BucketParticlesDetector : AGXParticlesDetector
+{
+    void Start()
+    {
+        Initialize();
+    }
+
+    public override void Initialize() 
+    {
+    }
+}

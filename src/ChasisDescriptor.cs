@@ -1,0 +1,8 @@
+using NaughtyAttributes;
+using UnityEngine;
+
+[DisallowMultipleComponent]
+public class ChasisDescriptor : BaseVehicleDescriptor
+{
+    public Transform chasis;
+}

@@ -1,0 +1,56 @@
+using ProgressPart;
+using UnityEngine;
+using agx;
+using AGXUnity;
+using AGXUnity.Utils;
+using AGXUnity.Collide;
+using AGXUnity.Model;
+
+public class ParticlesRemover : ScriptComponent
+{
+    agx.Uuid geometryUUID;
+    DeformableTerrain terrain;
+
+    protected override bool Initialize()
+    {
+
+        if (!terrain)
+        {
+            terrain = FindAnyObjectByType<DeformableTerrain>();
+
+            if (terrain)
+            {
+                print("ParticlesRemover: Terrain found: " + terrain);
+            }
+            else
+            {
+                print("ParticlesRemover: Terrain not found");
+            }
+        }
+
+        geometryUUID = GetComponent<AGXUnity.Collide.Shape>().GetInitialized<AGXUnity.Collide.Shape>().NativeGeometry.getUuid();
+        Simulation.Instance.StepCallbacks.PostStepForward += Post;
+
+        return true;
+    }
+
+    void Post()
+    {
+        if (terrain)
+        {
+            agxCollide.Space space = Simulation.Instance.Native.getSpace();
+            agxCollide.ParticleGeometryContactVector contacts = space.getParticleGeometryContacts();
+            agx.GranularBodySystem gbs = terrain.Native.getSoilSimulationInterface().getGranularBodySystem();
+
+            foreach (agx.ParticleGeometryContactPtr c in contacts)
+            {
+                if (space.getGeometry(c.getGeometry()).getUuid().EqualWith(geometryUUID))
+                {
+                    agx.ParticlePtr particle = gbs.getParticle(c.getParticleId());
+
+                    gbs.removeParticle(particle);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+namespace VehicleDynamics.Components
+{
+    using System;
+    using UnityEngine;
+
+    public class BasicVehicleRigidbody : IVehicleRigidbody
+    {
+        public float Mass { get; }
+        public Quaternion InertiaTensorRotation { get; }
+        public Vector3 IntertiaTensor { get; }
+
+        public event Action<CollisionData> OnVehicleCollision;
+        public event Action<Collider> OnVehicleRawCollision;
+        public event Action<Collider> OnVehicleTrigger;
+
+        public float SpeedInMeterPerSecond()
+        {
+            return 0;
+        }
+
+        public float SpeedInKilometersPerHour()
+        {
+            return 0;
+        }
+
+        public void AddRelativeForce(Vector3 forceVector)
+        {
+            return;
+        }
+    }
+}
