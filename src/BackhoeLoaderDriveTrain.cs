@@ -9,6 +9,8 @@ using Zenject;
 
 using VehicleDynamics;
 using VehicleDynamics.AGX;
+using RangeReal = agx.RangeReal;
+using WheelLoaderController = VehicleDynamics.AGX.WheelLoaderXEController;
 
 public class BackhoeLoaderDriveTrain : DriveTrainController, IThrotle
 {

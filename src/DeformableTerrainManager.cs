@@ -4,6 +4,8 @@ public class DeformableTerrainManager : MonoBehaviour
 {
     private ModelDeformableTerrainSim[] deformableTerrains;
 
+    private void Start() => Initialize();
+
     private void Initialize()
     {
         deformableTerrains = FindObjectsOfType<ModelDeformableTerrainSim>();

@@ -143,6 +143,7 @@ namespace AGXUnity.Collide
     }
 
     public class Box : Shape { public Vector3 HalfExtents { get; set; } }
+    public class HeightField : Shape { }
 
     public class CollisionGroupEntry { public string Tag { get; set; } }
     public class CollisionGroups : ScriptComponent { public List<CollisionGroupEntry> Groups { get; } = new List<CollisionGroupEntry>(); }

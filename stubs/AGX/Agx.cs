@@ -236,7 +236,7 @@ namespace agxDriveTrain
 
     public class CombustionEngineParameters
     {
-        public double idleRPM = 800, maxRPM = 2200, displacementVolume = 0.015, airFuelRatio = 14.7;
+        public double idleRPM = 800, airFuelRatio = 14.7;
     }
 
     public class Shaft : Unit

@@ -79,6 +79,7 @@ namespace UnityEngine
     {
         public bool isEmitting { get; private set; }
         public void Play() => isEmitting = true;
+        public void Stop() => isEmitting = false;
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
@@ -108,8 +109,10 @@ namespace UnityEngine.Networking
 {
     public struct NetworkInstanceId { public uint Value; }
 
+    /// <summary>isLocalPlayer is set by the host, as the network would when the player's object spawns.</summary>
     public class NetworkIdentity : Behaviour
     {
+        public bool isLocalPlayer { get; set; }
         static uint next;
         NetworkInstanceId? id;
         public NetworkInstanceId netId => id ??= new NetworkInstanceId { Value = ++next };

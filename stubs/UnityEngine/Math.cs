@@ -69,6 +69,9 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Min(float a, float b) => Math.Min(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
+        public static float Max(float a, float b) => Math.Max(a, b);
+        public static int Max(int a, int b) => Math.Max(a, b);
+        public static int Clamp(int value, int min, int max) => Math.Clamp(value, min, max);
         public static float Round(float f) => (float)Math.Round(f);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0, 1);

@@ -27,6 +27,7 @@ namespace Zenject
         internal ConcreteIdBinderGeneric(DiContainer container, Type[] contracts, Type concrete) : base(container, contracts, concrete) { }
         public ConcreteBinder To<TConcrete>() where TConcrete : TContract { concrete = typeof(TConcrete); return this; }
         public ConcreteBinder FromFactory<TFactory>() where TFactory : TContract { concrete = typeof(TFactory); return this; }
+        public ConcreteBinder FromInstance(TContract value) { instance = value; return this; }
     }
 
     public class ConcreteBinder
@@ -78,17 +79,12 @@ namespace Zenject
         public DiContainer() { Bind<DiContainer>().instance = this; }
 
         public ConcreteIdBinderGeneric<TContract> Bind<TContract>() => new ConcreteIdBinderGeneric<TContract>(this, new[] { typeof(TContract) }, typeof(TContract));
-        public ConcreteIdBinderGeneric<TContract> BindInstance<TContract>(TContract instance)
-        {
-            var binder = Bind<TContract>();
-            binder.instance = instance;
-            return binder;
-        }
         public ConcreteBinder BindInterfacesTo<T>() => new ConcreteBinder(this, typeof(T).GetInterfaces(), typeof(T));
         public ConcreteIdBinderGeneric<IFactory<TParam1, TParam2, TValue>> BindIFactory<TParam1, TParam2, TValue>() =>
             Bind<IFactory<TParam1, TParam2, TValue>>();
 
         public T Resolve<T>() => (T)Resolve(typeof(T), false);
+        public T Instantiate<T>() => (T)Instantiate(typeof(T));
         public List<T> ResolveAll<T>() => bindings.Where(b => b.contracts.Contains(typeof(T))).Select(b => (T)b.Get()).ToList();
 
         internal object Resolve(Type type, bool optional)

@@ -1,0 +1,25 @@
+namespace VehicleDynamics
+{
+    using VehicleDynamics.ComponentBasedModel;
+
+    /// <summary>
+    /// Excavator travel modes (rabbit fast, turtle slow) and the engine speed dial (gear wheel).
+    /// </summary>
+    public class ExcavatorGearBox : BaseVehicleComponent, IRabbitTurtleControl
+    {
+        public AngularSpeedMode CurrentMode { get; private set; } = AngularSpeedMode.TURTLE;
+        public float GearWheelValue { get; private set; }
+
+        public void SetGearWheelValue(float value)
+        {
+            GearWheelValue = value;
+            GetComponent<DriveTrainController>()?.SetThrottle(value);
+        }
+
+        public bool IsRabbitModeActive() => CurrentMode == AngularSpeedMode.RABBIT;
+
+        public void ActiveTurtleMode() => CurrentMode = AngularSpeedMode.TURTLE;
+
+        public void ActiveRabbitMode() => CurrentMode = AngularSpeedMode.RABBIT;
+    }
+}
