@@ -19,7 +19,7 @@ public class VehicleTests
         dynamics.transform.SetParent(root.transform);
         var driveTrain = dynamics.AddComponent<ExcavatorDriveTrain>().Prefab()
             .Set("_leftHinges", new Constraint[0]).Set("_rightHinges", new Constraint[0]);
-        var hoist = Unity.Constraint(root.transform, "Hoist", ConstraintType.Prismatic);
+        var hoist = Host.Constraint(root.transform, "Hoist", ConstraintType.Prismatic);
         var controller = dynamics.AddComponent<DumperController>().Set("hoistPrismatic", hoist);
         Engine.RunFrame();
         return (vehicle, key, driveTrain, controller, hoist);
