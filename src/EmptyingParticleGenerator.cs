@@ -1,15 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Emits the soil falling from a bucket that is being emptied, at the point it is given.
+/// Emits the soil falling from a bucket that is being emptied, at the points it is given.
 /// </summary>
 [RequireComponent(typeof(ParticleSystem))]
 public class EmptyingParticleGenerator : MonoBehaviour
 {
     public void GenerateParticleAt(Vector3 position)
     {
-        transform.position = position;
-        GetComponent<ParticleSystem>().Play();
+        GetComponent<ParticleSystem>().Emit(new ParticleSystem.EmitParams { position = position }, 1);
     }
 
     public void StopParticlesGenaration()

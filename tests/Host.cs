@@ -98,3 +98,17 @@ class WheelLoader<TInput, TGearBox> where TInput : MonoBehaviour where TGearBox 
 
     public agx.Motor1D BrakeMotor(string hinge) => DriveTrain.Get<agx.Hinge>(hinge).getMotor1D();
 }
+
+static class Output
+{
+    /// <summary>What the scripts print (Debug.Log, print) while the action runs.</summary>
+    public static string Of(Action action)
+    {
+        var previous = Console.Out;
+        var writer = new System.IO.StringWriter();
+        Console.SetOut(writer);
+        try { action(); }
+        finally { Console.SetOut(previous); }
+        return writer.ToString();
+    }
+}

@@ -77,7 +77,10 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        public struct EmitParams { public Vector3 position { get; set; } }
         public bool isEmitting { get; private set; }
+        public int particleCount { get; private set; }
+        public void Emit(EmitParams emitParams, int count) => particleCount += count;
         public void Play() => isEmitting = true;
         public void Stop() => isEmitting = false;
     }

@@ -27,7 +27,8 @@ namespace UnityEngine
 
         internal static void Clear()
         {
-            foreach (var go in Scene.ToArray()) go.destroyed = true;
+            foreach (var go in Scene.ToArray())
+                foreach (var o in go.components.Prepend<Object>(go)) o.destroyed = true;
             Scene.Clear(); invokes.Clear(); coroutines.Clear(); keysDown.Clear(); pressed.Clear();
             Time.time = 0;
         }
