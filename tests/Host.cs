@@ -1,5 +1,6 @@
 // Does the host's part in the tests, as the example does: scenes, prefab fields and AGX constraints.
 using System;
+using System.Linq;
 using System.Reflection;
 using AGXUnity;
 using UnityEngine;
@@ -36,6 +37,26 @@ static class Host
         for (int i = 0; i < lockControllers; i++) go.AddComponent<LockController>();
         go.AddComponent<RangeController>();
         return constraint;
+    }
+
+    /// <summary>A bucket of a machine's shovel descriptor, with its detector on the terrain, sand mounds and emptying point.</summary>
+    public static ShovelParameters ShovelParameters(Transform machine, int id, AGXUnity.Model.DeformableTerrain terrain)
+    {
+        var bucket = new GameObject("Bucket" + id);
+        bucket.transform.SetParent(machine);
+        var detector = bucket.AddComponent<ShovelParticlesDetector>();
+        detector.terrain = terrain;
+        detector.shovel = bucket.AddComponent<AGXUnity.Model.DeformableTerrainShovel>();
+        return new ShovelParameters
+        {
+            ID = id,
+            detector = detector,
+            shovelLoadParameters = new ShovelLoadParameters { maxLoadWeight = 1000 },
+            sandMounds = System.Linq.Enumerable.Range(0, 7).Select(i => new GameObject("SandMound" + i)).ToArray(),
+            emptying = new GameObject("Emptying").AddComponent<EmptyingParticleGenerator>(),
+            SandAmountGO = new GameObject("SandAmount"),
+            deformableTerrainShovel = detector.shovel,
+        };
     }
 
     public static agx.Constraint1DOF Native(this Constraint constraint) => (agx.Constraint1DOF)constraint.Native;

@@ -26,7 +26,7 @@ public class ShovelTests
             Terrain = new GameObject("Terrain").AddComponent<DeformableTerrain>();
             var machine = new GameObject("Loader");
             Descriptor = machine.AddComponent<ShovelDescriptor>();
-            Descriptor.shovels = Enumerable.Range(1, shovels).Select(id => Parameters(machine.transform, id)).ToArray();
+            Descriptor.shovels = Enumerable.Range(1, shovels).Select(id => Host.ShovelParameters(machine.transform, id, Terrain)).ToArray();
             Detector = (ShovelParticlesDetector)Descriptor.shovels[0].detector;
             if (managerObject == null)
             {
@@ -34,25 +34,6 @@ public class ShovelTests
                 managerObject.transform.SetParent(machine.transform);
             }
             Manager = managerObject.AddComponent<ShovelManager>().Set("particleWeight", 20f).Set("shovelDescriptor", Descriptor).Set("numOfParticlesToDowloadPerFrame", 2);
-        }
-
-        ShovelParameters Parameters(Transform machine, int id)
-        {
-            var bucket = new GameObject("Bucket" + id);
-            bucket.transform.SetParent(machine);
-            var detector = bucket.AddComponent<ShovelParticlesDetector>();
-            detector.terrain = Terrain;
-            detector.shovel = bucket.AddComponent<DeformableTerrainShovel>();
-            return new ShovelParameters
-            {
-                ID = id,
-                detector = detector,
-                shovelLoadParameters = new ShovelLoadParameters { maxLoadWeight = 1000 },
-                sandMounds = Enumerable.Range(0, 7).Select(i => new GameObject("SandMound" + i)).ToArray(),
-                emptying = new GameObject("Emptying").AddComponent<EmptyingParticleGenerator>(),
-                SandAmountGO = new GameObject("SandAmount"),
-                deformableTerrainShovel = detector.shovel,
-            };
         }
 
         public void AddParticles(int count)
