@@ -100,8 +100,14 @@ namespace AGXUnity
 
     public class RigidBody : ScriptComponent
     {
-        public agx.RigidBody Native { get; } = new agx.RigidBody();
+        public agx.RigidBody Native { get; private set; }
         public MassProperties MassProperties { get; } = new MassProperties();
+
+        protected override bool Initialize()
+        {
+            Native = new agx.RigidBody();
+            return true;
+        }
         public Vector3 LinearVelocity
         {
             get { var v = Native.getVelocity(); return new Vector3(-(float)v.x, (float)v.y, (float)v.z); }

@@ -3,7 +3,8 @@
 // Host-facing calls that Unity has no name for, all on Engine:
 //   Engine.RunFrame() / Engine.RunFrames(n) / Engine.RunFor(seconds): advance the clock by Time.deltaTime a frame.
 //   Engine.PressKey(key): the key is down during the next frame (Input.GetKeyDown / GetKey).
-//   Engine.AddResource(path, asset): what Resources.Load(path) finds, as an asset in a Resources folder.
+//   Engine.AddResource(path, asset): what Resources.Load(path) finds, as an asset in a Resources folder
+//   (a GameObject given leaves the scene: it is a prefab).
 // SceneManager.LoadScene(name) empties the scene and resets the clock.
 using System;
 using System.Collections;
@@ -22,7 +23,12 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 
-        public static void AddResource(string path, Object asset) => Resources[path] = asset;
+        public static void AddResource(string path, Object asset)
+        {
+            Resources[path] = asset;
+            if (asset is GameObject prefab)
+                foreach (var go in prefab.Hierarchy()) Scene.Remove(go);
+        }
         public static void PressKey(KeyCode key) => pressed.Add(key);
 
         internal static void Clear()
