@@ -17,6 +17,7 @@ namespace Tellador.Arms.Services { }
 namespace Tellador.TMEvaluations.Services { }
 namespace Tellador.TMEvaluations.Services.General { }
 namespace Tellador.Services.Camera { }
+namespace Tellador.Services.PayloadCalculator { }
 namespace SimulatorTrainingMode.UserControl.MaintenanceMode.BatteryUpload { }
 namespace SimulatorTrainingMode.UserControl.MaintenanceMode.DropBolt { }
 namespace SimulatorTrainingMode.UserControl.MaintenanceMode.LubricationPoint { }

@@ -64,5 +64,3 @@ namespace Tellador.DynamicObject.Services
     public class AGXDynamicObjectsManager : UnityEngine.MonoBehaviour, Zenject.IInitializable { public void Initialize() { } }
     public class AGXStaticObjectsManager : Zenject.IInitializable { public void Initialize() { } }
 }
-
-namespace Tellador.Services.PayloadCalculator { }
