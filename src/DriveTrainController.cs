@@ -76,6 +76,19 @@ public class DriveTrainController : AlgoryxBaseVehicleComponent, IEngineExtended
         }
     }
 
+    /// <summary>
+    /// The power line and its combustion engine, stopped, that a drive train connects to its wheels.
+    /// </summary>
+    protected void CreateEngine()
+    {
+        _powerLine = new PowerLine();
+        GetSimulation().add(_powerLine);
+        _combustionEngine = new CombustionEngine(_engineParameters);
+        _combustionEngine.setThrottle(0);
+        _powerLine.add(_combustionEngine);
+        _combustionEngine.setEnable(false);
+    }
+
     void EngineController(bool enabler)
     {
         if (_combustionEngine != null) {

@@ -33,12 +33,7 @@ public class DumperDrivetrain : DriveTrainController
         _frontHinges = System.Array.ConvertAll(_frontWheelHinges, h => h.GetInitialized<Constraint>().Native.asHinge());
         _rearHinges = System.Array.ConvertAll(_rearWheelHinges, h => h.GetInitialized<Constraint>().Native.asHinge());
 
-        _powerLine = new PowerLine();
-        GetSimulation().add(_powerLine);
-        _combustionEngine = new CombustionEngine(_engineParameters);
-        _combustionEngine.setThrottle(0);
-        _powerLine.add(_combustionEngine);
-        _combustionEngine.setEnable(false);
+        CreateEngine();
 
         Shaft motorShaft = new Shaft();
         Shaft clutchShaft = new Shaft();

@@ -29,12 +29,7 @@ public class ExcavatorDriveTrain : DriveTrainController
     {
         base.Initialize();
 
-        _powerLine = new PowerLine();
-        GetSimulation().add(_powerLine);
-        _combustionEngine = new CombustionEngine(_engineParameters);
-        _combustionEngine.setThrottle(0);
-        _powerLine.add(_combustionEngine);
-        _combustionEngine.setEnable(false);
+        CreateEngine();
 
         Shaft motorShaft = new Shaft();
         _combustionEngine.connect(motorShaft);
