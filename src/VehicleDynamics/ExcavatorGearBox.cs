@@ -8,11 +8,8 @@ namespace VehicleDynamics
     public class ExcavatorGearBox : BaseVehicleComponent, IRabbitTurtleControl
     {
         public AngularSpeedMode CurrentMode { get; private set; } = AngularSpeedMode.TURTLE;
-        public float GearWheelValue { get; private set; }
-
         public void SetGearWheelValue(float value)
         {
-            GearWheelValue = value;
             GetComponent<DriveTrainController>()?.SetThrottle(value);
         }
 

@@ -17,16 +17,17 @@ namespace VehicleDynamics
         public DryClutch clutch;
         public Gear gear;
 
-        public LeverGears Lever { get; private set; } = LeverGears.N;
+        private LeverGears _lever = LeverGears.N;
+        private int _maxGear;
+
         public int CurrentGear { get; private set; } = 1;
-        public int MaxGear { get; private set; }
 
         public virtual void Initialize()
         {
             clutch = new DryClutch();
             clutch.setEngage(true);
             gear = new Gear();
-            MaxGear = gearRatios.Length;
+            _maxGear = gearRatios.Length;
             UpdateGear();
         }
 
@@ -38,13 +39,13 @@ namespace VehicleDynamics
         /// </summary>
         public void ProgressiveGearUp()
         {
-            MaxGear = Mathf.Min(MaxGear + 1, gearRatios.Length);
+            _maxGear = Mathf.Min(_maxGear + 1, gearRatios.Length);
             SetGear(CurrentGear);
         }
 
         public void ProgressiveGearDown()
         {
-            MaxGear = Mathf.Max(MaxGear - 1, 1);
+            _maxGear = Mathf.Max(_maxGear - 1, 1);
             SetGear(CurrentGear);
         }
 
@@ -54,19 +55,19 @@ namespace VehicleDynamics
 
         private void SetLever(LeverGears lever)
         {
-            Lever = lever;
+            _lever = lever;
             UpdateGear();
         }
 
         private void SetGear(int value)
         {
-            CurrentGear = Mathf.Clamp(value, 1, MaxGear);
+            CurrentGear = Mathf.Clamp(value, 1, _maxGear);
             UpdateGear();
         }
 
         private void UpdateGear()
         {
-            float direction = Lever == LeverGears.F ? 1 : Lever == LeverGears.R ? -1 : 0;
+            float direction = _lever == LeverGears.F ? 1 : _lever == LeverGears.R ? -1 : 0;
             gear.setGearRatio(direction * gearRatios[CurrentGear - 1]);
         }
     }

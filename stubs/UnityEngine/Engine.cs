@@ -1,7 +1,8 @@
 // Stand-in for Unity's player loop, the part of the engine that calls the scripts: Awake when a component is
 // added, Start before its first Update, FixedUpdate and Update each frame, due Invokes and coroutines.
 // Host-facing calls that Unity has no name for, all on Engine:
-//   Engine.RunFrame() / Engine.RunFrames(n) / Engine.RunFor(seconds): advance the clock by Time.deltaTime a frame.
+//   Engine.RunFrame() / Engine.RunFrames(n) / Engine.RunFor(seconds): advance the clock by Time.deltaTime a frame;
+//   each frame is one fixed step (Time.fixedDeltaTime is Time.deltaTime).
 //   Engine.PressKey(key): the key is down during the next frame (Input.GetKeyDown / GetKey).
 //   Engine.AddResource(path, asset): what Resources.Load(path) finds, as an asset in a Resources folder
 //   (a GameObject given leaves the scene: it is a prefab).

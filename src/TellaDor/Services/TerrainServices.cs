@@ -43,18 +43,16 @@ namespace TellaDor.Services
     }
 
     /// <summary>
-    /// The bucket of a machine or a prop: the terrain its load comes from and the load it starts with.
+    /// The bucket of a machine or a prop, and the terrain its load comes from.
     /// </summary>
     public class BucketManager : MonoBehaviour
     {
         public AGXUnity.Model.DeformableTerrain Terrain { get; private set; }
-        public float LoadPercentage { get; private set; }
 
         public void InitializedByService(AGXUnity.Model.DeformableTerrain terrain, SimulatorModes.Mode simulatorMode,
             float loadPercentage, bool isRemoteVehicle, bool isLocalVehicle)
         {
             Terrain = terrain;
-            LoadPercentage = loadPercentage;
             InitBucket();
         }
 
