@@ -65,7 +65,7 @@ public class ShovelTests
         Assert.Equal(20, shovel.Manager.GetOptimalLoadPercent(), 3);
 
         var container = new DiContainer();
-        container.Bind<IConfiguration>().FromInstance(new ProductConfiguration("Configuration.json"));
+        container.Bind<IConfiguration>().FromInstance(new ProductConfiguration(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Configuration.json")));
         container.Inject(shovel.Manager);
         shovel.Manager.SetDetectorAndParameters(shovel.Descriptor.shovels[1]);
         Assert.Equal(2, shovel.Manager.GetParamID());

@@ -99,7 +99,7 @@ public class TrainingManagerTests
     public void WithoutAlgorixOnlyThePlainNetworkPhysicsManagerIsBound()
     {
         var file = Path.GetTempFileName();
-        File.WriteAllText(file, File.ReadAllText("Configuration.json").Replace("\"Algorix_Enabled\": \"true\"", "\"Algorix_Enabled\": \"false\""));
+        File.WriteAllText(file, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Configuration.json")).Replace("\"Algorix_Enabled\": \"true\"", "\"Algorix_Enabled\": \"false\""));
         var context = Program(file);
         Engine.RunFrame();
         File.Delete(file);
