@@ -27,17 +27,10 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static void Destroy(Object o)
-        {
-            if (o is GameObject go) go.Destroy();
-            else if (o is Component c) { c.gameObject.components.Remove(c); c.destroyed = true; }
-            else if (o) o.destroyed = true;
-        }
-
         public static T FindAnyObjectByType<T>() => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() =>
-            Engine.Scene.SelectMany(g => g.Hierarchy()).Where(g => g.activeInHierarchy)
+            Engine.Scene.Where(g => g.activeInHierarchy)
                   .SelectMany(g => g.components).OfType<T>().ToArray();
 
         public static T Instantiate<T>(T original) where T : Object
@@ -96,15 +89,6 @@ namespace UnityEngine
             for (var t = transform; t != null; t = t.parent)
                 if (t.gameObject.GetComponent<T>() is T c) return c;
             return default;
-        }
-
-        internal void Destroy()
-        {
-            foreach (var child in transform.children.ToArray()) child.gameObject.Destroy();
-            foreach (var c in components) { Engine.Call(c, "OnDestroy"); c.destroyed = true; }
-            transform.SetParent(null);
-            Engine.Scene.Remove(this);
-            destroyed = true;
         }
 
         // Instantiate: copies the hierarchy and each component; references inside the copied hierarchy point at the copies.

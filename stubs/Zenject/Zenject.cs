@@ -65,7 +65,7 @@ namespace Zenject
                 created = go.AddComponent(concrete);
                 container.Inject(created);
             }
-            else created = single ? container.singles.TryGetValue(concrete, out var s) ? s : container.Instantiate(concrete) : container.Instantiate(concrete);
+            else created = single && container.singles.TryGetValue(concrete, out var s) ? s : container.Instantiate(concrete);
             if (single) { instance = created; container.singles[concrete] = created; }
             return created;
         }
