@@ -15,13 +15,14 @@ public class TerrainSyncTests
         public Sync(float frequency)
         {
             SceneManager.LoadScene("mine");
+            // The sync manager comes first in the scene, so it starts before the terrains initialize.
+            Manager = new GameObject("Sync").AddComponent<AGXDeformableTerrainSyncManager>();
             Sim = new GameObject("SimTerrain").AddComponent<ModelDeformableTerrainSim>();
             Sim.gameObject.AddComponent<DeformableTerrain>();
             Sim.terrainId = 1;
             PI = new GameObject("PITerrain").AddComponent<ModelDeformableTerrainPI>();
             PI.gameObject.AddComponent<DeformableTerrain>();
-            Manager = new GameObject("Sync").AddComponent<AGXDeformableTerrainSyncManager>()
-                .Set("terrainSim", Sim).Set("terrainPI", PI).Set("frequency", frequency);
+            Manager.Set("terrainSim", Sim).Set("terrainPI", PI).Set("frequency", frequency);
             PI.Set("syncManager", Manager);
             Engine.RunFrame();
         }
