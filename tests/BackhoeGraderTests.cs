@@ -146,6 +146,11 @@ public class BackhoeGraderTests
         Engine.RunFrames(2);
         var circle = grader.Joints[2];
         Assert.True(circle.Speed() > 0);
+        circle.GetController<RangeController>().Range = new RangeReal(-1, 1);
+        Assert.True(controller.IsCircleRotationActive);
+        circle.Native().setCurrentAngle(2);
+        Assert.False(controller.IsCircleRotationActive);
+        circle.Native().setCurrentAngle(0);
         Assert.True(grader.Joints[4].Speed() < 0 && grader.Joints[5].Speed() < 0);
 
         controller.NormalizedCircleRotationSpeedCmd = -1;

@@ -402,6 +402,7 @@ namespace VehicleDynamics.AGX
                 _circleRotationLockController = GetLockController(CircleRotationHinge);
 
                 _circleRotationNativeHinge = InitializeNativeHinge(CircleRotationHinge);
+                _circleRotationRangeController = CircleRotationHinge.GetController<RangeController>();
             }
 
             if (ArticulationHinge)
