@@ -41,26 +41,40 @@ public class TrainingManagerTests
         bucket.AddComponent<BucketManager>();
         bucket.AddComponent<BucketParticlesDetector>();
         Engine.AddResource("Truck_PF AGX Variant", prefab);
+        var cone = new GameObject("BigCone_PF_Base_AGX_Variant");
+        cone.AddComponent<MultiTag>();
+        Engine.AddResource(cone.name, cone);
+        var ramp = new GameObject("tolvaRamp_PF AGX Variant");
+        ramp.AddComponent<RigidBody>();
+        ramp.AddComponent<MultiTag>();
+        Engine.AddResource(ramp.name, ramp);
         Engine.RunFrame();
 
         var step = context.Container.Instantiate<AGXAssetTMStep>();
         var exercise = new TellaDor.ExerciseConfiguration();
-        exercise.ExerciseTemplate.TrainingManagerExercise.Assets.Add(Asset("Truck_PF Variant_TM", "Truck1"));
-        exercise.ExerciseTemplate.TrainingManagerExercise.Assets.Add(new TMAsset { Prefab = "Truck_PF Variant_TM", AgxPhysics = false });
-        step.InitializeInScene(exercise);
+        var assets = exercise.ExerciseTemplate.TrainingManagerExercise.Assets;
+        assets.Add(Asset("Truck_PF Variant_TM", "Truck1"));
+        assets.Add(Asset("BigCone_PF", "Cone"));
+        assets.Add(Asset("tolvaRamp_PF Variant_TM", "Ramp"));
+        assets.Add(new TMAsset { Prefab = "Truck_PF Variant_TM", AgxPhysics = false });
+        var printed = Output.Of(() => step.InitializeInScene(exercise));
+        Assert.Single(printed.Split('\n'), line => line.Contains("Could not find AGX.Rigidbody component in TM loadable asset: BigCone_PF"));
 
-        var truck = GameObject.FindObjectsOfType<MultiTag>().Single().gameObject;
-        Assert.Equal("Truck1", truck.name);
+        var spawned = GameObject.FindObjectsOfType<MultiTag>().Select(t => t.gameObject).ToArray();
+        Assert.Equal(new[] { "Truck1", "Cone", "Ramp" }, spawned.Select(g => g.name));
+        var truck = spawned[0];
         Assert.NotSame(prefab, truck);
-        var smartAsset = Assert.Single(((TrainingManagerService)context.Container.Resolve<ITrainingManagerService>()).SmartObjects);
-        Assert.Same(truck, smartAsset.ParentObject);
+        var smartAssets = ((TrainingManagerService)context.Container.Resolve<ITrainingManagerService>()).SmartObjects;
+        Assert.Equal(spawned, smartAssets.Select(a => a.ParentObject));
         var body = truck.GetComponent<RigidBody>();
         Assert.Equal(-1, body.Native.getPosition().x);
+        Assert.Equal(-1, spawned[2].GetComponent<RigidBody>().Native.getPosition().x);
         Assert.Equal(0.7071, body.Native.getRotation().w, 3);
         Assert.Same(terrain, truck.GetComponentInChildren<BucketManager>().Terrain);
         Assert.Same(terrain, truck.GetComponentInChildren<BucketParticlesDetector>().terrain);
         var collisions = (AlgoryxCollisionsService)context.Container.Resolve<IAlgoryxCollisionsService>();
         Assert.Same(truck.GetComponent<MultiTag>(), collisions.DynamicRigidBodies[body]);
+        Assert.Same(spawned[2].GetComponent<MultiTag>(), collisions.DynamicRigidBodies[spawned[2].GetComponent<RigidBody>()]);
 
         step.FinalizeInScene();
         Assert.Empty(collisions.DynamicRigidBodies);

@@ -20,7 +20,7 @@ namespace TellaDor.Services.Algoryx
 
         public void RegisterDynamicRigidBody(RigidBody rigidBody, MultiTag tags)
         {
-            DynamicRigidBodies[rigidBody] = tags;
+            if (rigidBody != null) DynamicRigidBodies[rigidBody] = tags;
         }
 
         public void DesregisterDynamicRigidBody(RigidBody rigidBody)
