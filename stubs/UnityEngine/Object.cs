@@ -70,11 +70,10 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             // Unity gives serialized list and array fields an empty value.
-            for (var t = type; t != null; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetValue(c) == null)
-                        if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                        else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+            foreach (var f in Fields(type))
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetValue(c) == null)
+                    if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
             components.Add(c);
             Engine.Awake(c);
             return c;
@@ -97,6 +96,14 @@ namespace UnityEngine
             return default;
         }
 
+        // A component's instance fields, its base classes' included.
+        static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    yield return f;
+        }
+
         // Instantiate: copies the hierarchy and each component; references inside the copied hierarchy point at the copies.
         internal GameObject Clone(Transform parent, Dictionary<Object, Object> map)
         {
@@ -113,9 +120,8 @@ namespace UnityEngine
             if (parent == null)
                 foreach (var c in map.Values.OfType<Component>().Where(c => !(c is Transform)))
                 {
-                    for (var t = c.GetType(); t != null; t = t.BaseType)
-                        foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                            if (f.GetValue(c) is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(c, mapped);
+                    foreach (var f in Fields(c.GetType()))
+                        if (f.GetValue(c) is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(c, mapped);
                     Engine.Awake(c);
                 }
             return copy;
