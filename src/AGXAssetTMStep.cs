@@ -106,7 +106,9 @@ public class AGXAssetTMStep : BaseTrainingManagerStep
         }
         var agxRb = spawned.GetComponent<RigidBody>();
         var agxMultiTag = spawned.GetComponent<MultiTag>();
-        _collisionsService.RegisterDynamicRigidBody(agxRb, agxMultiTag);
+        _collisionsService?.RegisterDynamicRigidBody(agxRb, agxMultiTag);
+        if (agxMultiTag == null && agxRb != null)
+            spawnedMachines.Add(agxRb);
     }
 
     private void InitializeLoadableAsset(GameObject spawned){
@@ -160,7 +162,7 @@ public class AGXAssetTMStep : BaseTrainingManagerStep
     {
         foreach (var item in spawnedMachines)
         {
-            _collisionsService.DesregisterDynamicRigidBody(item);
+            _collisionsService?.DesregisterDynamicRigidBody(item);
         }
         spawnedMachines.Clear();
         spawnedMachines = null;

@@ -56,7 +56,7 @@ public class DriveTrainController : AlgoryxBaseVehicleComponent, IEngineExtended
     protected virtual void Update()
     {
         _rpm = (float)_combustionEngine.getRPM();
-        _totalFuel += _combustionEngine.getCylinderAirMassFlow() / _combustionEngine.getAirFuelRatio() * GetSimulation().getTimeStep();
+        _totalFuel += _combustionEngine.getCylinderAirMassFlow() / _combustionEngine.getAirFuelRatio() * Time.deltaTime;
 
         if (!IsEngineStarted() && IgnitionEnabled && IgnitionCmd) {
             StartEngine(true);
@@ -229,7 +229,7 @@ public class DriveTrainController : AlgoryxBaseVehicleComponent, IEngineExtended
 
     public float GetEngineFuelRate()
     {
-        return (float)GetTotalFuel();
+        return (float)(_combustionEngine.getCylinderAirMassFlow() / _combustionEngine.getAirFuelRatio());
     }
 
     public bool IsStalled()

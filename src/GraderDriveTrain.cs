@@ -180,8 +180,8 @@ public class GraderDriveTrain : DriveTrainController
 
         InitalizeBrakes();
 
-        ApplyRearTraction(differential, backRightAGXActuator1, backLeftAGXActuator1, _backRightGear1,_backRightBrakeHinge1,_backLeftGear1,_backLeftBrakeHinge1);
-        ApplyRearTraction(differential, backRightAGXActuator2, backLeftAGXActuator2, _backRightGear2, _backRightBrakeHinge2, _backLeftGear2, _backLeftBrakeHinge2);
+        ApplyRearTraction(differential, backRightAGXActuator1, backLeftAGXActuator1, ref _backRightGear1, ref _backRightBrakeHinge1, ref _backLeftGear1, ref _backLeftBrakeHinge1);
+        ApplyRearTraction(differential, backRightAGXActuator2, backLeftAGXActuator2, ref _backRightGear2, ref _backRightBrakeHinge2, ref _backLeftGear2, ref _backLeftBrakeHinge2);
 
         CalculateMass();
 
@@ -199,7 +199,7 @@ public class GraderDriveTrain : DriveTrainController
         _backRightBrakeHinge2 = _backRightHinge2;
     }
 
-    private void ApplyRearTraction(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator rightActuator, agxPowerLine.RotationalActuator leftActuator, agxDriveTrain.Gear rightGear, agx.Hinge rightHinge, agxDriveTrain.Gear leftGear, agx.Hinge leftHinge)
+    private void ApplyRearTraction(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator rightActuator, agxPowerLine.RotationalActuator leftActuator, ref agxDriveTrain.Gear rightGear, ref agx.Hinge rightHinge, ref agxDriveTrain.Gear leftGear, ref agx.Hinge leftHinge)
     {
         var tuple1 = createSideDrivetrain(differential, rightActuator);
         rightGear = tuple1.Item1;

@@ -78,7 +78,8 @@ public class MachineryAGXController : BaseVehicleComponent
 
         SetConstraintsSpeed();
 
-        RPMmod = _driveTrain.GetRPMmod();
+        if (_driveTrain)
+            RPMmod = _driveTrain.GetRPMmod();
     }
 
 

@@ -106,11 +106,32 @@ public class BackhoeGraderTests
         Engine.RunFrame();
         Assert.True(grader.DriveTrain.IsEngineStarted());
         Assert.Equal(0.7, grader.DriveTrain.CombustionEngine().getThrottle(), 3);
-        foreach (var wheel in grader.Wheels)
+        var brakes = new[] { grader.Wheels[0].Native(), grader.Wheels[1].Native() }
+            .Concat(new[] { "_backLeftBrakeHinge1", "_backRightBrakeHinge1", "_backLeftBrakeHinge2", "_backRightBrakeHinge2" }.Select(b => grader.DriveTrain.Get<agx.Hinge>(b)));
+        Assert.Equal(6, brakes.Distinct().Count());
+        foreach (var brake in brakes)
         {
-            Assert.True(wheel.Native().getMotor1D().getEnable());
-            Assert.Equal(100000, wheel.Native().getMotor1D().getForceRange().upper(), 1);
+            Assert.True(brake.getMotor1D().getEnable());
+            Assert.Equal(100000, brake.getMotor1D().getForceRange().upper(), 1);
         }
+        Assert.False(grader.Wheels[2].Native().getMotor1D().getEnable());
+    }
+
+    [Fact]
+    public void AGraderWithOnlyItsRipperAndNoDriveTrainDrivesItAndLocksItOnSpawn()
+    {
+        SceneManager.LoadScene("mine");
+        var root = new GameObject("Grader");
+        var vehicle = root.AddComponent<Vehicle>();
+        var controller = root.AddComponent<GraderController>();
+        var ripper = Host.Constraint(root.transform, "RipperPrismatic", ConstraintType.Prismatic);
+        controller.Set("RipperPrismatic", ripper);
+        controller.NormalizedRipperSpeedCmd = 1;
+        Engine.RunFrame();
+        Assert.True(ripper.Speed() > 0 && !ripper.Lock().Enable);
+        vehicle.StartSpawn();
+        Engine.RunFrame();
+        Assert.True(ripper.Lock().Enable && ripper.Speed() == 0);
     }
 
     [Fact]

@@ -98,6 +98,7 @@ public class SceneUtilityTests
         var chassis = new GameObject("Chassis");
         chassis.transform.SetParent(vehicle.transform);
         chassis.transform.localPosition = new Vector3(0, 1, 2);
+        chassis.transform.localRotation = new Quaternion(0, 0.7071068f, 0, 0.7071068f);
         var body = chassis.AddComponent<RigidBody>();
         var hinge = Host.Constraint(vehicle.transform, "Hinge");
         hinge.transform.localPosition = new Vector3(1, 0, 0);
@@ -108,7 +109,7 @@ public class SceneUtilityTests
         Assert.Equal(5, rigidbody.SpeedInMeterPerSecond());
         Assert.Equal(18, rigidbody.SpeedInKilometersPerHour());
         rigidbody.AddRelativeForce(new Vector3(0, 0, 100));
-        Assert.Equal(100, body.Native.getForce().z);
+        Assert.Equal(-100, body.Native.getForce().x, 3);
 
         hinge.transform.localPosition = new Vector3(5, 5, 5);
         rigidbody.Translate(new Vector3(10, 0, 0), Quaternion.identity);

@@ -48,6 +48,9 @@ public class TrainingManagerTests
         ramp.AddComponent<RigidBody>();
         ramp.AddComponent<MultiTag>();
         Engine.AddResource(ramp.name, ramp);
+        var crusher = new GameObject("Chancadora_Prop_PF_AGX_Variant");
+        crusher.AddComponent<RigidBody>();
+        Engine.AddResource(crusher.name, crusher);
         Engine.RunFrame();
 
         var step = context.Container.Instantiate<AGXAssetTMStep>();
@@ -56,6 +59,7 @@ public class TrainingManagerTests
         assets.Add(Asset("Truck_PF Variant_TM", "Truck1"));
         assets.Add(Asset("BigCone_PF", "Cone"));
         assets.Add(Asset("tolvaRamp_PF Variant_TM", "Ramp"));
+        assets.Add(Asset("Chancadora_Prop_PF_Variant_TM", "Crusher"));
         assets.Add(new TMAsset { Prefab = "Truck_PF Variant_TM", AgxPhysics = false });
         var printed = Output.Of(() => step.InitializeInScene(exercise));
         Assert.Single(printed.Split('\n'), line => line.Contains("Could not find AGX.Rigidbody component in TM loadable asset: BigCone_PF"));
@@ -65,7 +69,7 @@ public class TrainingManagerTests
         var truck = spawned[0];
         Assert.NotSame(prefab, truck);
         var smartAssets = ((TrainingManagerService)context.Container.Resolve<ITrainingManagerService>()).SmartObjects;
-        Assert.Equal(spawned, smartAssets.Select(a => a.ParentObject));
+        Assert.Equal(spawned, smartAssets.Select(a => a.ParentObject).Take(3));
         var body = truck.GetComponent<RigidBody>();
         Assert.Equal(-1, body.Native.getPosition().x);
         Assert.Equal(-1, spawned[2].GetComponent<RigidBody>().Native.getPosition().x);
@@ -75,6 +79,7 @@ public class TrainingManagerTests
         var collisions = (AlgoryxCollisionsService)context.Container.Resolve<IAlgoryxCollisionsService>();
         Assert.Same(truck.GetComponent<MultiTag>(), collisions.DynamicRigidBodies[body]);
         Assert.Same(spawned[2].GetComponent<MultiTag>(), collisions.DynamicRigidBodies[spawned[2].GetComponent<RigidBody>()]);
+        Assert.Equal(3, collisions.DynamicRigidBodies.Count);
 
         step.FinalizeInScene();
         Assert.Empty(collisions.DynamicRigidBodies);
@@ -119,5 +124,16 @@ public class TrainingManagerTests
         File.Delete(file);
         Assert.IsType<TellaDor.MultiplayerTools.NetworkPhysicsManager>(Assert.Single(context.Container.ResolveAll<IInitializable>()));
         Assert.Throws<ZenjectException>(() => context.Container.Resolve<IAlgoryxCollisionsService>());
+
+        var ramp = new GameObject("tolvaRamp_PF AGX Variant");
+        ramp.AddComponent<RigidBody>();
+        ramp.AddComponent<MultiTag>();
+        Engine.AddResource(ramp.name, ramp);
+        var step = context.Container.Instantiate<AGXAssetTMStep>();
+        var exercise = new TellaDor.ExerciseConfiguration();
+        exercise.ExerciseTemplate.TrainingManagerExercise.Assets.Add(Asset("tolvaRamp_PF Variant_TM", "Ramp"));
+        step.InitializeInScene(exercise);
+        Assert.Equal(-1, GameObject.FindObjectsOfType<RigidBody>().Single().Native.getPosition().x);
+        step.FinalizeInScene();
     }
 }

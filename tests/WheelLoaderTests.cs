@@ -93,7 +93,7 @@ public class WheelLoaderTests
     {
         var loader = Loader(vehicle: true);
         var input = loader.Input;
-        loader.Boom.GetController<RangeController>().Range = new RangeReal(0, 2);
+        loader.Boom.GetController<RangeController>().Range = new RangeReal(2, 4);
         loader.Controller.Set("_boomMinValue", -40f).Set("_boomMaxValue", 40f)
             .Set("bucketMinValueCurve", new AnimationCurve(new Keyframe(0, -50)))
             .Set("bucketMaxValueCurve", new AnimationCurve(new Keyframe(0, 50)));

@@ -405,6 +405,15 @@ namespace VehicleDynamics.AGX
                 _circleRotationRangeController = CircleRotationHinge.GetController<RangeController>();
             }
 
+            if (RipperPrismatic)
+            {
+                _ripperSpeedController = GetTargetSpeedController(RipperPrismatic);
+                _ripperLockController = GetLockController(RipperPrismatic);
+
+                _ripperNativePrismatic = InitializeNativePrismatic(RipperPrismatic);
+                _ripperRangeController = RipperPrismatic.GetController<RangeController>();
+            }
+
             if (ArticulationHinge)
             {
                 _articulationSpeedController = GetTargetSpeedController(ArticulationHinge);
@@ -482,6 +491,7 @@ namespace VehicleDynamics.AGX
             LockMoldboardTip();
             LockMoldboardSideShift();
             LockCircleRotation();
+            LockRipper();
             LockArticulationAutoCenter();
             LockLeftWheelSteer();
             LockRightWheelSteer();
@@ -496,6 +506,7 @@ namespace VehicleDynamics.AGX
             SetMoldboardTipSpeed();
             SetMoldboardSideShiftSpeed();
             SetCircleRotationSpeed();
+            SetRipperSpeed();
             SetArticulationAutoCenter();
             SetLeftWheelSteer();
             SetRightWheelSteer();
@@ -524,84 +535,84 @@ namespace VehicleDynamics.AGX
 
         private void LockMoldboardTip()
         {
-            if (_moldboardTipLockController.Enable)
+            if (!_moldboardTipLockController || _moldboardTipLockController.Enable)
                 return;
             LockConstraint(MoldboardTipPrismatic, _moldboardTipSpeedController, _moldboardTipLockController);
             _moldboardTipActive = false;
         }
         private void LockMoldboardSideShift()
         {
-            if (_moldboardSideShiftLockController.Enable)
+            if (!_moldboardSideShiftLockController || _moldboardSideShiftLockController.Enable)
                 return;
             LockConstraint(MoldboardSideShiftPrismatic, _moldboardSideShiftSpeedController, _moldboardSideShiftLockController);
             _moldboardSideShiftActive = false;
         }
         private void LockCircleRotation()
         {
-            if (_circleRotationLockController.Enable)
+            if (!_circleRotationLockController || _circleRotationLockController.Enable)
                 return;
             LockConstraint(CircleRotationHinge, _circleRotationSpeedController, _circleRotationLockController);
             _circleRotationActive = false;
         }
         private void LockRipper()
         {
-            if (_ripperLockController.Enable)
+            if (!_ripperLockController || _ripperLockController.Enable)
                 return;
             LockConstraint(RipperPrismatic, _ripperSpeedController, _ripperLockController);
             _ripperActive = false;
         }
         private void LockArticulationAutoCenter()
         {
-            if (_articulationLockController.Enable)
+            if (!_articulationLockController || _articulationLockController.Enable)
                 return;
             LockConstraint(ArticulationHinge, _articulationSpeedController, _articulationLockController);
             _articulationActive = false;
         }
         private void LockLeftWheelSteer()
         {
-            if (_leftWheelSteerLockController.Enable)
+            if (!_leftWheelSteerLockController || _leftWheelSteerLockController.Enable)
                 return;
             LockConstraint(LeftWheelSteerHinge, _leftWheelSteerSpeedController, _leftWheelSteerLockController);
             _leftWheelSteerActive = false;
         }
         private void LockRightWheelSteer()
         {
-            if (_rightWheelSteerLockController.Enable)
+            if (!_rightWheelSteerLockController || _rightWheelSteerLockController.Enable)
                 return;
             LockConstraint(RightWheelSteerHinge, _rightWheelSteerSpeedController, _rightWheelSteerLockController);
             _rightWheelSteerActive = false;
         }
         private void LockLeftWheelLean()
         {
-            if (_leftWheelLeanLockController.Enable)
+            if (!_leftWheelLeanLockController || _leftWheelLeanLockController.Enable)
                 return;
             LockConstraint(LeftWheelLeanHinge, _leftWheelLeanSpeedController, _leftWheelLeanLockController);
             _leftWheelLeanActive = false;
         }
         private void LockRightWheelLean()
         {
-            if (_rightWheelLeanLockController.Enable)
+            if (!_rightWheelLeanLockController || _rightWheelLeanLockController.Enable)
                 return;
             LockConstraint(RightWheelLeanHinge, _rightWheelLeanSpeedController, _rightWheelLeanLockController);
             _rightWheelLeanActive = false;
         }
         private void LockLeftLiftCylinder()
         {
-            if (_leftLiftCylinderLockController.Enable)
+            if (!_leftLiftCylinderLockController || _leftLiftCylinderLockController.Enable)
                 return;
             LockConstraint(LeftLiftCylinderPrismatic, _leftLiftCylinderSpeedController, _leftLiftCylinderLockController);
             _leftLiftCylinderActive = false;
         }
         private void LockRightLiftCylinder()
         {
-            if (_rightLiftCylinderLockController.Enable)
+            if (!_rightLiftCylinderLockController || _rightLiftCylinderLockController.Enable)
                 return;
             LockConstraint(RightLiftCylinderPrismatic, _rightLiftCylinderSpeedController, _rightLiftCylinderLockController);
             _rightLiftCylinderActive = false;
         }
         private void LockDrawbarShift()
         {
-            if (_drawbarShiftLockController.Enable)
+            if (!_drawbarShiftLockController || _drawbarShiftLockController.Enable)
                 return;
             LockConstraint(DrawbarShiftHinge, _drawbarShiftSpeedController, _drawbarShiftLockController);
             _drawbarShiftActive = false;

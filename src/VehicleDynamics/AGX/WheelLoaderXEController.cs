@@ -447,7 +447,7 @@ namespace VehicleDynamics.AGX
         {
             if (KickoutBoomButtonActive)
             {
-                float hotzone = (_boomRangeController.Range.Max - _boomRangeController.Range.Min) * 0.5f;
+                float hotzone = (_boomRangeController.Range.Max + _boomRangeController.Range.Min) * 0.5f;
                 if (MathUtils.Scale(BoomValue, _boomMinValue, _boomMaxValue, _boomRangeController.Range.Min, _boomRangeController.Range.Max) >= hotzone)
                 {
                     SaveKickoutBoomTopPos();
