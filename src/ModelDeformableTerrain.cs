@@ -70,6 +70,13 @@ public class ModelDeformableTerrain : AGXUnity.ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
+            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        base.OnDestroy();
+    }
+
     private void InitilizeModifiedVerticesList()
     {   
         modifiedVerticesBufferIndex = 0;
@@ -222,7 +229,7 @@ public class ModelDeformableTerrain : AGXUnity.ScriptComponent
 
     private int CompressVertexInfo(int posX, int posY, int height)
     {
-        return (posX << 20) | (posY << 10) | height;
+        return (posX << 20) | (posY << 10) | Mathf.Clamp(height, 0, 0x3FF);
 
     }
     
@@ -262,7 +269,7 @@ public class ModelDeformableTerrain : AGXUnity.ScriptComponent
     
     public void ClearBackupVertices()
     {
-        backUpVertices.Clear();
+        InitilizeBackupVerticesList();
     }
 
     public float[,] GetOriginaTerrainHeights()

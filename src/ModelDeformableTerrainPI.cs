@@ -34,6 +34,13 @@ public class ModelDeformableTerrainPI : AGXUnity.ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
+            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        base.OnDestroy();
+    }
+
     private void OnPostStepForward()
     {
         if (allowUpdateHeight)

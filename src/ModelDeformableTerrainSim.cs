@@ -52,6 +52,13 @@ public class ModelDeformableTerrainSim : AGXUnity.ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
+            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        base.OnDestroy();
+    }
+
     private void InitilizeModifiedVerticesList()
     {   
         modifiedVerticesBufferIndex = 0;
@@ -194,7 +201,7 @@ public class ModelDeformableTerrainSim : AGXUnity.ScriptComponent
 
     private int CompressVertexInfo(int posX, int posY, int height)
     {
-        return (posX << 20) | (posY << 10) | height;
+        return (posX << 20) | (posY << 10) | Mathf.Clamp(height, 0, 0x3FF);
 
     }
 
@@ -205,6 +212,6 @@ public class ModelDeformableTerrainSim : AGXUnity.ScriptComponent
     
     public void ClearBackupVertices()
     {
-        backUpVertices.Clear();
+        InitilizeBackupVerticesList();
     }
 }

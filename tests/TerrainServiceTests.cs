@@ -78,7 +78,12 @@ public class TerrainServiceTests
         var instructor = station.Machine("InstructorLoader", false);
         Engine.RunFrame();
         var service = station.Service;
-        service.InitializeInScene(new TellaDor.ExerciseConfiguration());
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        var commaDecimals = (System.Globalization.CultureInfo)culture.Clone();
+        (commaDecimals.NumberFormat.NumberDecimalSeparator, commaDecimals.NumberFormat.NumberGroupSeparator) = (",", ".");
+        System.Globalization.CultureInfo.CurrentCulture = commaDecimals;
+        try { service.InitializeInScene(new TellaDor.ExerciseConfiguration()); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 
         Assert.True(station.Ready && service.IsServiceReady);
         Assert.Equal(new[] { station.Terrain }, service.GetDeformableTerrains());

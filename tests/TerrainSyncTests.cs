@@ -62,6 +62,11 @@ public class TerrainSyncTests
         Engine.RunFrame();
         Assert.Equal(4.2, terrain.getHeight(new agx.Vec2i(9, 9)), 3);
         Assert.Equal(33, both.GetOriginaTerrainHeights().GetLength(0));
+
+        both.ClearBackupVertices();
+        terrain.setHeight(new agx.Vec2i(1, 3), -0.5);
+        Engine.RunFrame();
+        Assert.Contains(Packed(1, 3, 0), both.backUpVertices);
     }
 
     [Fact]
@@ -103,6 +108,15 @@ public class TerrainSyncTests
         var backup = sync.Sim.backUpVertices.Where(v => v > 0).ToArray();
         Assert.Equal(new[] { Packed(5, 7, 31), Packed(8, 1, 5) }, backup);
         sync.Sim.ClearBackupVertices();
-        Assert.Empty(sync.Sim.backUpVertices);
+        sync.SimTerrain.setHeight(new agx.Vec2i(2, 2), 1.2);
+        Engine.RunFrame();
+        Assert.Equal(new[] { Packed(2, 2, 12) }, sync.Sim.backUpVertices.Where(v => v > 0).Except(backup));
+
+        sync.Sim.ClearModifiedVertices();
+        sync.SimTerrain.setHeight(new agx.Vec2i(4, 4), -0.5);
+        sync.SimTerrain.setHeight(new agx.Vec2i(6, 6), 150);
+        Engine.RunFrame();
+        Assert.Contains(Packed(4, 4, 0), sync.Sim.modifiedVertices);
+        Assert.Contains(Packed(6, 6, 1023), sync.Sim.modifiedVertices);
     }
 }

@@ -7,16 +7,12 @@ namespace TellaDor.Services.Network
 
     public enum NetMessageType : short { INSTRUCTOR_VEHICLE_NETID = 1000 }
 
-    public struct NetworkMessageID
-    {
-        public NetMessageType MessageType;
-    }
+    public struct NetworkMessageID { }
 
     public interface INetworkMessageService
     {
         void RegisterServerMessageHandler(NetMessageType messageType, Action<NetworkMessage> handler);
         void RegisterServerBroadcastOthers<T>(NetMessageType messageType) where T : BaseNetMessage;
-        void UnRegisterClientMessageHandler(NetworkMessageID messageId);
         void UnRegisterServerMessageHandler(NetMessageType messageType);
         void ClientSendMessageToServer(NetMessageType messageType, BaseNetMessage message);
     }
@@ -36,11 +32,6 @@ namespace TellaDor.Services.Network
 
         public void RegisterServerBroadcastOthers<T>(NetMessageType messageType) where T : BaseNetMessage
         {
-        }
-
-        public void UnRegisterClientMessageHandler(NetworkMessageID messageId)
-        {
-            _handlers.Remove(messageId.MessageType);
         }
 
         public void UnRegisterServerMessageHandler(NetMessageType messageType)

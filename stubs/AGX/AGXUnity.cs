@@ -22,6 +22,7 @@ namespace AGXUnity
         }
 
         internal override void OnEngineStart() => GetInitialized<ScriptComponent>();
+        protected virtual void OnDestroy() { }
         public agxSDK.Simulation GetSimulation() => Simulation.Instance.Native;
     }
 
@@ -31,6 +32,7 @@ namespace AGXUnity
     {
         static T instance;
         public static bool IsDestroyed => false;
+        public static bool HasInstance => instance;
         public static T Instance => instance ? instance : instance = new GameObject(typeof(T).Name).AddComponent<T>();
     }
 

@@ -75,7 +75,7 @@ namespace TellaDor.Services.DeformableTerrains
             _heightFields = new List<HeightField>(FindObjectsOfType<HeightField>());
             _unloadZoneChecker = new List<UnloadZoneChecker>(FindObjectsOfType<UnloadZoneChecker>());
 
-            SetDeformableTerrainProperties(float.Parse(_configuration.GetValue("Configuration_ParticleSize")));
+            SetDeformableTerrainProperties(float.Parse(_configuration.GetValue("Configuration_ParticleSize"), System.Globalization.CultureInfo.InvariantCulture));
 
             if (_simulatorMode == TellaDor.SimulatorModes.Mode.Exercise)
             {
@@ -211,6 +211,7 @@ namespace TellaDor.Services.DeformableTerrains
 
         public void FinalizeInScene()
         {
+            NetDispose();
             if (ObjectUtil.IsNotNull(sceneryCargoManager))
                 sceneryCargoManager.Dispose();
         }
@@ -314,7 +315,7 @@ namespace TellaDor.Services.DeformableTerrains
         {
             if (_simulatorMode == TellaDor.SimulatorModes.Mode.Exercise)
             {
-                netService.UnRegisterClientMessageHandler(networkMessageId);
+                netService.UnRegisterServerMessageHandler(NetMessageType.INSTRUCTOR_VEHICLE_NETID);
             }
             else if (_simulatorMode == TellaDor.SimulatorModes.Mode.Instructor)
             {
