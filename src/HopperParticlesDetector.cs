@@ -23,6 +23,7 @@ public class HopperParticlesDetector : AGXParticlesDetector
         base.Initialize();
 
         AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks;
+        simulationCallbacks.PostStepForward -= CheckParticlesCollisions;
         simulationCallbacks.PostStepForward += CheckParticlesCollisions;
 
         Shape shape = GetComponent<Shape>();
@@ -31,6 +32,12 @@ public class HopperParticlesDetector : AGXParticlesDetector
         geometryUUID = initializedShape.NativeGeometry.getUuid();
         numOfParticles = 0;
 
+    }
+
+    void OnDestroy()
+    {
+        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
+            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.PostStepForward -= CheckParticlesCollisions;
     }
 
     private void CheckParticlesCollisions()

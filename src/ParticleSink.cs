@@ -25,6 +25,13 @@ public class ParticleSink : ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (Simulation.HasInstance)
+            Simulation.Instance.StepCallbacks.PostStepForward -= Post;
+        base.OnDestroy();
+    }
+
     void Post()
     {
         agxCollide.Space space = Simulation.Instance.Native.getSpace();

@@ -31,6 +31,13 @@ public class ParticlesCounter : ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (Simulation.HasInstance)
+            Simulation.Instance.StepCallbacks.PostStepForward -= Post;
+        base.OnDestroy();
+    }
+
     void Post()
     {
         if (terrain)
@@ -44,6 +51,7 @@ public class ParticlesCounter : ScriptComponent
                 if (space.getGeometry(c.getGeometry()).getUuid().EqualWith(geometryUUID))
                 {
                     agx.ParticlePtr particle = gbs.getParticle(c.getParticleId());
+                    numOfParticles++;
                     gbs.removeParticle(particle);
                 }
             }

@@ -34,6 +34,13 @@ public class ParticlesRemover : ScriptComponent
         return true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (Simulation.HasInstance)
+            Simulation.Instance.StepCallbacks.PostStepForward -= Post;
+        base.OnDestroy();
+    }
+
     void Post()
     {
         if (terrain)

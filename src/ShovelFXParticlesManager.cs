@@ -184,6 +184,8 @@ public class ShovelFXParticlesManager : BaseVehicleComponent
         {
             particlesDetector.OnMassVariation -= OnMassVariation;
         }
+        if (shovelManager && shovelManager.ShovelParameters != null)
+            shovelManager.ShovelParameters.detector.OnMassVariation -= OnMassVariation;
     }
 
 }

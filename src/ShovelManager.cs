@@ -43,7 +43,7 @@ public class ShovelManager : BaseVehicleComponent, ILoadManager
     [Inject]
     void Resolve(TellaDor.Configuration.IConfiguration configuration)
     {
-        particleWeight = float.Parse(configuration.GetValue("Configuration_ParticleWeight"));
+        particleWeight = float.Parse(configuration.GetValue("Configuration_ParticleWeight"), System.Globalization.CultureInfo.InvariantCulture);
     }
 
 
@@ -287,7 +287,9 @@ public class ShovelManager : BaseVehicleComponent, ILoadManager
         if (simMode == TellaDor.SimulatorModes.Mode.Instructor) {
             foreach (ShovelParameters shovel in shovelDescriptor.shovels) {
                 if(shovel.ID == currShovelID){
+                    _shovelParameters.detector.OnMassVariation -= OnMassVariation;
                     this._shovelParameters = shovel;
+                    _shovelParameters.detector.OnMassVariation += OnMassVariation;
                 }
             }
         }

@@ -15,7 +15,8 @@ public class ShovelManagerInitializer : MonoBehaviour
     public void Initialize()
         {
             deformableTerrain = GetComponent<AGXUnity.Model.DeformableTerrain>();
-            deformableTerrain.GetProperties().setSoilParticleSizeScaling(sandParticleScale);
+            if (deformableTerrain)
+                deformableTerrain.GetProperties().setSoilParticleSizeScaling(sandParticleScale);
             if(shovelDescriptors.Length != 0 && deformableTerrain){
                 foreach (ShovelDescriptor shovelDescriptor in shovelDescriptors){
                     if (shovelDescriptor.shovels.Length != 0)

@@ -28,7 +28,7 @@ public class ShovelParticlesDetector : AGXParticlesDetector
             agxTerrain.TerrainToolCollection tmpTools = terrain.Native.getToolCollection(shovelNative);
             if (tmpTools != null)
             {
-                particlesInShovel = terrain.GetParticles().size();
+                particlesInShovel = tmpTools.getSoilParticleAggregate().getInnerBodyParticles().Count;
 
                 if (prevParticlesInShovel != particlesInShovel)
                 {

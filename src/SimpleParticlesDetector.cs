@@ -30,6 +30,13 @@ public class SimpleParticlesDetector : ScriptComponent
         isInitialized = true;
     }
 
+    protected override void OnDestroy()
+    {
+        if (Simulation.HasInstance)
+            Simulation.Instance.StepCallbacks.PostStepForward -= Post;
+        base.OnDestroy();
+    }
+
     void Post()
     {
         if (isInitialized)

@@ -36,9 +36,14 @@ public class ShovelTests
             Manager = managerObject.AddComponent<ShovelManager>().Set("particleWeight", 20f).Set("shovelDescriptor", Descriptor).Set("numOfParticlesToDowloadPerFrame", 2);
         }
 
-        public void AddParticles(int count)
+        /// <summary>New soil particles, in the first bucket where it is on the terrain and inShovel holds.</summary>
+        public void AddParticles(int count, bool inShovel = true)
         {
-            for (int i = 0; i < count; i++) Terrain.Native.getSoilSimulationInterface().createSoilParticle();
+            for (int i = 0; i < count; i++)
+            {
+                var particle = Terrain.Native.getSoilSimulationInterface().createSoilParticle();
+                if (inShovel) Terrain.Native.getToolCollection(Detector.shovel.Native)?.getSoilParticleAggregate().getInnerBodyParticles().Add(particle);
+            }
         }
 
         public int ActiveMound(int shovel = 0) => System.Array.FindIndex(Descriptor.shovels[shovel].sandMounds, m => m.activeSelf);
@@ -118,6 +123,7 @@ public class ShovelTests
         Engine.RunFrame();
         Assert.Equal(3, reported);
         reported = -1;
+        shovel.AddParticles(2, inShovel: false);
         Engine.RunFrame();
         Assert.Equal(-1, reported);
 
@@ -209,6 +215,7 @@ public class ShovelTests
         Touch(remover);
         var printed = Output.Of(() => Engine.RunFrame());
         Assert.Contains("particlesCounter 1", printed);
+        Assert.Equal(1, counter.GetComponent<ParticlesCounter>().numOfParticles);
         Assert.Single(gbs.getGranularBodySystem().getParticles());
 
         shovel.Terrain.Native.getToolCollection(load.shovel.Native).getSoilParticleAggregate().getInnerBodyParticles().Add(gbs.createSoilParticle());

@@ -119,7 +119,7 @@ namespace agx
         public Vec3 getPosition() => position;
     }
 
-    public class ParticleVector : List<ParticlePtr> { public int size() => Count; }
+    public class ParticleVector : List<ParticlePtr> { }
 
     public class GranularBodySystem
     {
