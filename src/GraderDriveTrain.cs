@@ -72,40 +72,40 @@ public class GraderDriveTrain : DriveTrainController
     }
 
 
-    private System.ValueTuple<agxDriveTrain.Gear, agx.Hinge> createSideDrivetrain(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator actuator)
+    private (agxDriveTrain.Gear gear, agx.Hinge brake) createSideDrivetrain(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator actuator)
     {
-        var leftGearRedAGXGO = new agxDriveTrain.Shaft();
+        var differentialShaft = new agxDriveTrain.Shaft();
         
-        var leftGearShaftAGX = new agxDriveTrain.Gear();
-        leftGearShaftAGX.setGearRatio(1);
-        differential.connect(leftGearRedAGXGO);
-        leftGearRedAGXGO.connect(leftGearShaftAGX);
-        var leftGearAGXGO = new agxDriveTrain.Shaft();
-        leftGearShaftAGX.connect(leftGearAGXGO);
-        leftGearAGXGO.connect(actuator);
+        var gear = new agxDriveTrain.Gear();
+        gear.setGearRatio(1);
+        differential.connect(differentialShaft);
+        differentialShaft.connect(gear);
+        var wheelShaft = new agxDriveTrain.Shaft();
+        gear.connect(wheelShaft);
+        wheelShaft.connect(actuator);
 
         var frame = new agx.Frame();
         
-        var body = leftGearAGXGO.getRotationalDimension().getOrReserveBody();
-        frame.setLocalRotate(new agx.Quat(agx.Vec3.Z_AXIS(), leftGearAGXGO.getRotationalDimension().getWorldDirection()));
+        var body = wheelShaft.getRotationalDimension().getOrReserveBody();
+        frame.setLocalRotate(new agx.Quat(agx.Vec3.Z_AXIS(), wheelShaft.getRotationalDimension().getWorldDirection()));
         var hinge = new agx.Hinge(body, frame);
         GetSimulation().add(hinge);
 
-        return new ValueTuple<agxDriveTrain.Gear, agx.Hinge>(leftGearShaftAGX, hinge);
+        return (gear, hinge);
     }
 
     private agx.Hinge createBackBrake(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator actuator)
     {
-        var backRedAGXShaft = new agxDriveTrain.Shaft();
-        differential.connect(backRedAGXShaft);
-        backRedAGXShaft.connect(actuator);
+        var differentialShaft = new agxDriveTrain.Shaft();
+        differential.connect(differentialShaft);
+        differentialShaft.connect(actuator);
 
-        var backShaftAGX = new agxDriveTrain.Shaft();
-        backShaftAGX.connect(actuator);
+        var brakeShaft = new agxDriveTrain.Shaft();
+        brakeShaft.connect(actuator);
         var frame = new agx.Frame();
         
-        var body = backShaftAGX.getRotationalDimension().getOrReserveBody();
-        frame.setLocalRotate(new agx.Quat(agx.Vec3.Z_AXIS(), backShaftAGX.getRotationalDimension().getWorldDirection()));
+        var body = brakeShaft.getRotationalDimension().getOrReserveBody();
+        frame.setLocalRotate(new agx.Quat(agx.Vec3.Z_AXIS(), brakeShaft.getRotationalDimension().getWorldDirection()));
         var hinge = new agx.Hinge(body, frame);
         GetSimulation().add(hinge);
 
@@ -158,18 +158,18 @@ public class GraderDriveTrain : DriveTrainController
         _powerLine.add(_combustionEngine);
         _combustionEngine.setEnable(false);
 
-        var engineRedAGXGO = new agxDriveTrain.Shaft();
-        var clutchRedAGXGO = new agxDriveTrain.Shaft();
-        var gearRedAGXGO = new agxDriveTrain.Shaft();
+        var engineShaft = new agxDriveTrain.Shaft();
+        var clutchShaft = new agxDriveTrain.Shaft();
+        var gearShaft = new agxDriveTrain.Shaft();
         var differential = new agxDriveTrain.Differential();
         differential.setLock(true);
 
-        _combustionEngine.connect(engineRedAGXGO);
-        engineRedAGXGO.connect(gearBox.clutch);
-        gearBox.clutch.connect(clutchRedAGXGO);
-        clutchRedAGXGO.connect(gearBox.gear);
-        gearBox.gear.connect(gearRedAGXGO);
-        gearRedAGXGO.connect(differential);
+        _combustionEngine.connect(engineShaft);
+        engineShaft.connect(gearBox.clutch);
+        gearBox.clutch.connect(clutchShaft);
+        clutchShaft.connect(gearBox.gear);
+        gearBox.gear.connect(gearShaft);
+        gearShaft.connect(differential);
 
 
         var backLeftAGXActuator1 = new agxPowerLine.RotationalActuator(_backLeftHinge1);
@@ -201,24 +201,16 @@ public class GraderDriveTrain : DriveTrainController
 
     private void ApplyRearTraction(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator rightActuator, agxPowerLine.RotationalActuator leftActuator, ref agxDriveTrain.Gear rightGear, ref agx.Hinge rightHinge, ref agxDriveTrain.Gear leftGear, ref agx.Hinge leftHinge)
     {
-        var tuple1 = createSideDrivetrain(differential, rightActuator);
-        rightGear = tuple1.Item1;
-        rightHinge = tuple1.Item2;
+        (rightGear, rightHinge) = createSideDrivetrain(differential, rightActuator);
 
-        var tuple2 = createSideDrivetrain(differential, leftActuator);
-        leftGear = tuple2.Item1;
-        leftHinge = tuple2.Item2;
+        (leftGear, leftHinge) = createSideDrivetrain(differential, leftActuator);
     }
 
     private void ApplyFrontTraction(agxDriveTrain.Differential differential, agxPowerLine.RotationalActuator rightActuator, agxPowerLine.RotationalActuator leftActuator)
     {
-        var tuple1 = createSideDrivetrain(differential, rightActuator);
-        _rightGear = tuple1.Item1;
-        _frontRightBrakeHinge = tuple1.Item2;
+        (_rightGear, _frontRightBrakeHinge) = createSideDrivetrain(differential, rightActuator);
 
-        var tuple2 = createSideDrivetrain(differential, leftActuator);
-        _leftGear = tuple2.Item1;
-        _frontLeftBrakeHinge = tuple2.Item2;
+        (_leftGear, _frontLeftBrakeHinge) = createSideDrivetrain(differential, leftActuator);
     }
 
 
