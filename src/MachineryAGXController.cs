@@ -59,8 +59,7 @@ public class MachineryAGXController : BaseVehicleComponent
     public override void OnFinishSpawn()
     {
         _IsSpawning = false;
-        IEnumerator TrimToZero = this.TrimToZero(1f);
-        StartCoroutine(TrimToZero);
+        StartCoroutine(TrimToZero(1f));
     }
 
     public override void OnUpdate()
@@ -111,17 +110,17 @@ public class MachineryAGXController : BaseVehicleComponent
 
     protected void SetHingeSpeed(agx.Hinge nativeHinge, TargetSpeedController speedController, float value, float mod, float modRpm)
     {
-        double vBucket = nativeHinge.getCurrentSpeed();
-        float num = CalculateSpeed(value * mod * modRpm, (float)vBucket, MaxRotationalAcceleration);
-        SetSpeed(speedController, num);
+        double currentSpeed = nativeHinge.getCurrentSpeed();
+        float speed = CalculateSpeed(value * mod * modRpm, (float)currentSpeed, MaxRotationalAcceleration);
+        SetSpeed(speedController, speed);
     }
 
 
     protected void SetPrismaticSpeed(agx.Prismatic nativePrismatic, TargetSpeedController speedController, float value, float mod, float modRpm)
     {
         double currentSpeed = nativePrismatic.getCurrentSpeed();
-        float num = CalculateSpeed(value * mod * modRpm, (float)currentSpeed, MaxLinearAcceleration);
-        SetSpeed(speedController, num);
+        float speed = CalculateSpeed(value * mod * modRpm, (float)currentSpeed, MaxLinearAcceleration);
+        SetSpeed(speedController, speed);
     }
 
     protected TargetSpeedController GetTargetSpeedController(Constraint constraint)
@@ -136,19 +135,19 @@ public class MachineryAGXController : BaseVehicleComponent
 
     protected agx.Hinge InitializeNativeHinge(Constraint hingeConstraint)
     {
-        ((ScriptComponent)hingeConstraint).GetInitialized<Constraint>();
+        hingeConstraint.GetInitialized<Constraint>();
         return hingeConstraint.Native.asHinge();
     }
 
     protected agx.Prismatic InitializeNativePrismatic(Constraint prismaticConstraint)
     {
-        ((ScriptComponent)prismaticConstraint).GetInitialized<Constraint>();
+        prismaticConstraint.GetInitialized<Constraint>();
         return prismaticConstraint.Native.asPrismatic();
     }
 
     protected void ResetConstraint(Constraint constraint, TargetSpeedController speedController, LockController lockController)
     {
-        if ((bool)constraint)
+        if (constraint)
         {
             speedController.Enable = false;
             speedController.LockAtZeroSpeed = false;

@@ -60,7 +60,7 @@ namespace VehicleDynamics.AGX
         public float KickoutBoomTopPosSaved { get; private set; }
         public float KickoutBoomBottomPosSaved { get; private set; }
 
-        [HeaderAttribute("Floating")]
+        [Header("Floating")]
         float kickoutBoomSpeed = 0.35f;
         float kickoutBucketSpeed = 0.35f;
 
