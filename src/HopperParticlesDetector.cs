@@ -22,7 +22,7 @@ public class HopperParticlesDetector : AGXParticlesDetector
     {
         base.Initialize();
 
-        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks;
+        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.Simulation.Instance.StepCallbacks;
         simulationCallbacks.PostStepForward -= CheckParticlesCollisions;
         simulationCallbacks.PostStepForward += CheckParticlesCollisions;
 
@@ -36,13 +36,13 @@ public class HopperParticlesDetector : AGXParticlesDetector
 
     void OnDestroy()
     {
-        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
-            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.PostStepForward -= CheckParticlesCollisions;
+        if (AGXUnity.Simulation.HasInstance)
+            AGXUnity.Simulation.Instance.StepCallbacks.PostStepForward -= CheckParticlesCollisions;
     }
 
     private void CheckParticlesCollisions()
     {
-        agxCollide.Space space = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.Native.getSpace();
+        agxCollide.Space space = AGXUnity.Simulation.Instance.Native.getSpace();
         agxCollide.ParticleGeometryContactVector particleGeometryContactVector = space.getParticleGeometryContacts();
         foreach (ParticleGeometryContactPtr particleGeometryContactptr in particleGeometryContactVector)
         {

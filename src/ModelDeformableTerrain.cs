@@ -64,7 +64,7 @@ public class ModelDeformableTerrain : AGXUnity.ScriptComponent
         print("heightmapWidth " + heightmapWidth + 
                 " heightmapHeight " + heightmapHeight);
 
-        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks;
+        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.Simulation.Instance.StepCallbacks;
         simulationCallbacks.SimulationPost += OnPostStepForward;        
         
         return true;
@@ -72,8 +72,8 @@ public class ModelDeformableTerrain : AGXUnity.ScriptComponent
 
     protected override void OnDestroy()
     {
-        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
-            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        if (AGXUnity.Simulation.HasInstance)
+            AGXUnity.Simulation.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
         base.OnDestroy();
     }
 

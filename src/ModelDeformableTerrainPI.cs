@@ -28,7 +28,7 @@ public class ModelDeformableTerrainPI : AGXUnity.ScriptComponent
             return false;
         }
         
-        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks;
+        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.Simulation.Instance.StepCallbacks;
         simulationCallbacks.SimulationPost += OnPostStepForward;        
 
         return true;
@@ -36,8 +36,8 @@ public class ModelDeformableTerrainPI : AGXUnity.ScriptComponent
 
     protected override void OnDestroy()
     {
-        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
-            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        if (AGXUnity.Simulation.HasInstance)
+            AGXUnity.Simulation.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
         base.OnDestroy();
     }
 

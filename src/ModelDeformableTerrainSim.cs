@@ -46,7 +46,7 @@ public class ModelDeformableTerrainSim : AGXUnity.ScriptComponent
         InitilizeModifiedVerticesList();
         InitilizeBackupVerticesList();
         
-        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks;
+        AGXUnity.StepCallbackFunctions simulationCallbacks = AGXUnity.Simulation.Instance.StepCallbacks;
         simulationCallbacks.SimulationPost += OnPostStepForward;        
         
         return true;
@@ -54,8 +54,8 @@ public class ModelDeformableTerrainSim : AGXUnity.ScriptComponent
 
     protected override void OnDestroy()
     {
-        if (AGXUnity.UniqueGameObject<AGXUnity.Simulation>.HasInstance)
-            AGXUnity.UniqueGameObject<AGXUnity.Simulation>.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
+        if (AGXUnity.Simulation.HasInstance)
+            AGXUnity.Simulation.Instance.StepCallbacks.SimulationPost -= OnPostStepForward;
         base.OnDestroy();
     }
 
